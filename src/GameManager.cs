@@ -261,7 +261,7 @@ public class GameManager : MonoBehaviour
     {
         get
         {
-            return 99999999;
+            return instance.cash;
         }
         set
         {
@@ -528,6 +528,7 @@ public class GameManager : MonoBehaviour
             }            
 
             saveFile = Savefile.Load();
+            LoadCompletedAchievements();
 
             isFullscreen = Screen.fullScreen;
             
@@ -813,7 +814,7 @@ public class GameManager : MonoBehaviour
         if (instance.foodPanel.activeSelf && instance.Cash > 0 && instance.activeFood != null)
         {
             instance.activeFood.Buy();
-            instance.Cash++;
+            instance.Cash--;
             instance.cashText.text = instance.Cash.ToString();
 
             //test if it was a novelty upgrade, to keep track of which ones were already purchased
@@ -1063,7 +1064,7 @@ public class GameManager : MonoBehaviour
 
     public static void AddCash(int cash)
     {
-        instance.Cash += 1;
+        instance.Cash += cash;
     }
 
     public static int GetScoreMultiplier()
@@ -1270,7 +1271,7 @@ public class GameManager : MonoBehaviour
 
     public void ShowGraphicsChanges()
     {
-
+        graphicsApplyButton.SetActive(graphicChanges);
     }
 
     public void FindResolutionIndex()
@@ -1919,7 +1920,7 @@ public class GameManager : MonoBehaviour
             }
 
             instance.multiplierText.text = "X" + scoreMultiplier.ToString();
-            instance.multiplerImage.fillAmount = currentMultiplierTime / (baseMultiplierRate - decMultiplierRate * scoreMultiplier);
+            instance.multiplerImage.fillAmount = currentMultiplierTime / Mathf.Max(0.25f, baseMultiplierRate - decMultiplierRate * scoreMultiplier);
 
             //fade the music
             if (startedFadingMusic)
@@ -2067,7 +2068,7 @@ public class GameManager : MonoBehaviour
 
             instance.currentSplat++;
 
-            if (instance.currentSplat >= (instance.maxPoopSplats - 1))
+            if (instance.currentSplat >= instance.maxPoopSplats)
             {
                 instance.currentSplat = 0;
             }
@@ -2259,6 +2260,7 @@ public class GameManager : MonoBehaviour
     public static void NewLevel(int targetLevelIndex)
     {
         // Resets per-run state and arms the one-time cash award. It loads no scene itself.
+        instance.currentLevel = targetLevelIndex;
         instance.numPoops = instance.startingNumPoops;
         instance.boughtCorn = false;
         instance.Cash = 0;
@@ -2359,6 +2361,7 @@ public class GameManager : MonoBehaviour
 
     public static void SetHudState(bool state)
     {
+        instance.playHUD.SetActive(state);
     }
 
     public static void SetUpgradeHudState(bool state)
