@@ -11,6 +11,7 @@ public class StartUpTests : GameTest
         Assert.Equal("StartMenu", GameHost.Scene);
         Assert.Equal(2f, GameManager.GetSensitivity());
         Assert.Equal("Master: 100", game.masterVolText.text);
+        Assert.Equal("0", game.cashText.text);
         Assert.True(game.deleteButton.activeSelf);
         // The pooled splats are hidden until one is placed.
         Assert.Empty(FindAll<Decal>());
@@ -18,10 +19,15 @@ public class StartUpTests : GameTest
     }
 
     [Fact]
-    public void SavedVolumesAndSensitivityAreApplied()
+    public void ASavedFileGivesItsVolumesSensitivityAndGoals()
     {
-        Application.persistentDataPath = saveFolder;
-        Savefile.Save(new Savefile { masterVolume = 0.5f, musicVolume = 0.25f, cameraSensitivity = 20 });
+        Save(s =>
+        {
+            s.masterVolume = 0.5f;
+            s.musicVolume = 0.25f;
+            s.cameraSensitivity = 20;
+            s.achievementList.Add("lvl1-score");
+        });
 
         GameManager game = Start();
 
@@ -30,5 +36,6 @@ public class StartUpTests : GameTest
         Assert.Equal(4f, GameManager.GetSensitivity());
         game.audioMixer.GetFloat("masterVol", out float decibels);
         Assert.Equal(-12.04f, decibels, 0.01f);
+        Assert.True(GameManager.CompletedObjective("lvl1-score", true));
     }
 }
