@@ -105,11 +105,14 @@ public class CameraArm : MonoBehaviour
             }
 
 
-            // Vertical velocity maps to pitch: falling at 3 or faster gives 55, rising at 3 or
-            // faster gives -35, level gives 10.
-            float desiredPitch = Mathf.Clamp(trackBody.mainBody.velocity.y / 3 * -1, -1, 1) * 45 + 10;
+            if (trackBody != null)
+            {
+                // Vertical velocity maps to pitch: falling at 3 or faster gives 55, rising at 3 or
+                // faster gives -35, level gives 10.
+                float desiredPitch = Mathf.Clamp(trackBody.mainBody.velocity.y / 3 * -1, -1, 1) * 45 + 10;
 
-            pitch = Mathf.MoveTowards(pitch, desiredPitch, Time.deltaTime * pitchRate);
+                pitch = Mathf.MoveTowards(pitch, desiredPitch, Time.deltaTime * pitchRate);
+            }
 
 
 

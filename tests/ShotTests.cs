@@ -124,6 +124,13 @@ public class ShotTests : GameTest
         Assert.Equal(0, (arm.transform.position - poop.transform.position).magnitude, 3);
         arm.SetFastTrackRate(false);
         Assert.Equal(3, arm.moveSpeed);
+
+        // With no track body the arm keeps its pitch and still turns.
+        arm.trackBody = null;
+        arm.pitch = 15;
+        arm.yaw = 40;
+        GameHost.Frames(1);
+        Assert.Equal(Quaternion.Euler(new Vector3(15, 40, 0)), arm.transform.rotation);
     }
 
     [Fact]
