@@ -667,7 +667,7 @@ public class GameManager : MonoBehaviour
         // scenes and are reused.
         for (int i = 0; i < instance.maxPoopSplats; i++)
         {
-            GameObject obj = Instantiate(instance.poopSplatPrefab) as GameObject;
+            GameObject obj = Instantiate(instance.poopSplatPrefab);
 
             //make sure the splatter objects dont get layers in the hierarchy
             obj.hideFlags = HideFlags.HideInHierarchy;
@@ -710,7 +710,7 @@ public class GameManager : MonoBehaviour
             if(instance.poopSplatList[i] == null)
             {
                 Debug.Log("Null poop detected, recreating.");
-                GameObject obj = Instantiate(instance.poopSplatPrefab) as GameObject;
+                GameObject obj = Instantiate(instance.poopSplatPrefab);
 
                 obj.hideFlags = HideFlags.HideInHierarchy;
 
@@ -1290,7 +1290,7 @@ public class GameManager : MonoBehaviour
             index++;
         }
 
-        rezIndex = index--;
+        rezIndex = index;
 
         //clamp it
         if(rezIndex < 0)
@@ -1682,7 +1682,7 @@ public class GameManager : MonoBehaviour
     void SpawnObjective(string objectiveKey, bool isSecret = false)
     {
         //create it as a child of the canvas
-        GameObject goalObj = Instantiate(isSecret ? instance.secretPrefab : instance.goalPrefab) as GameObject;
+        GameObject goalObj = Instantiate(isSecret ? instance.secretPrefab : instance.goalPrefab);
 
         goalObj.transform.SetParent(instance.canvas.transform, false);
 
@@ -1865,7 +1865,7 @@ public class GameManager : MonoBehaviour
             {
                 // Speed moves toward its target at 1/transitionDuration per scaled second. The
                 // clamp below keeps it between slowedTimeSpeed and 1.
-                instance.currentTimeSpeed -= Time.deltaTime * 1.0f / instance.transitionDuration;
+                instance.currentTimeSpeed -= Time.deltaTime / instance.transitionDuration;
 
                 // IsTimeSlowed turns false as soon as the timer is ready, while the speed is still
                 // ramping back up to 1.
@@ -1876,7 +1876,7 @@ public class GameManager : MonoBehaviour
             }
             else
             {
-                instance.currentTimeSpeed += Time.deltaTime * 1.0f / instance.transitionDuration;
+                instance.currentTimeSpeed += Time.deltaTime / instance.transitionDuration;
 
             }
             instance.currentTimeSpeed = Mathf.Clamp(instance.currentTimeSpeed, instance.slowedTimeSpeed, 1.0f);
@@ -2374,10 +2374,10 @@ public class GameManager : MonoBehaviour
         public string keyName;
         public bool isSecret;
 
-        public AchievementPair(string name, bool b)
+        public AchievementPair(string keyName, bool isSecret)
         {
-            keyName = name;
-            isSecret = b;
+            this.keyName = keyName;
+            this.isSecret = isSecret;
         }
     }
 
