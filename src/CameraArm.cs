@@ -74,7 +74,7 @@ public class CameraArm : MonoBehaviour
         // in to the hit distance.
         if (Physics.SphereCast(transform.position, cameraRadius, -viewCamera.transform.forward, out hit, armLength, collisionMask))
         {
-            zoom = (hit.distance);
+            zoom = hit.distance;
         }
         else
         {
@@ -87,18 +87,18 @@ public class CameraArm : MonoBehaviour
             Vector3 stickMove = new Vector3(Input.GetAxis("Horizontal"), 0, Input.GetAxis("Vertical"));
             if (trackBody != null && stickMove.magnitude > minSpeed)
             {
-                Vector3 desiredOrigin = GameManager.MainCamera.transform.TransformDirection(stickMove);
-                desiredOrigin.y = 0;
+                Vector3 desiredDirection = GameManager.MainCamera.transform.TransformDirection(stickMove);
+                desiredDirection.y = 0;
 
-                velocity = Vector3.Lerp(velocity, desiredOrigin, velocityDampen * Time.deltaTime);
+                velocity = Vector3.Lerp(velocity, desiredDirection, velocityDampen * Time.deltaTime);
 
                 if (velocity.sqrMagnitude > 0)
                 {
 
-                    Vector3 ve2 = velocity.normalized;
+                    Vector3 direction = velocity.normalized;
                     // Atan2 is measured from +X counterclockwise; negating and adding 90 gives
                     // Unity yaw from +Z, so moving along +X gives 90.
-                    float desiredAngle = -Mathf.Atan2(ve2.z, ve2.x) * 180 / Mathf.PI + 90;
+                    float desiredAngle = -Mathf.Atan2(direction.z, direction.x) * 180 / Mathf.PI + 90;
                     yaw = Mathf.MoveTowardsAngle(yaw, desiredAngle, Time.deltaTime * yawRate);
                 }
 

@@ -71,12 +71,12 @@ public class TestMenu : MonoBehaviour
         }
     }
 
-    public void GetID(Animator tempID)
+    public void GetID(Animator levelAnimator)
 	{
         for (int i = 0; i < levels.Count; i++)
         {
             // An animator not in the list leaves whichLevelSelected unchanged.
-            if (tempID == levels[i])
+            if (levelAnimator == levels[i])
 			{
 				whichLevelSelected = i;
 			}
